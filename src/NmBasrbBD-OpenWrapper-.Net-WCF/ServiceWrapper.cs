@@ -1,0 +1,16 @@
+using System.ServiceModel;
+
+namespace KactusDiscovery
+{
+    public class ServiceWrapper<T>
+    {
+        public T Channel { get; private set; }
+
+        public ServiceWrapper(string server, string port)
+        {
+            // net.tcp://{server}:{port}/{nombre del contrato sin la I inicial}
+            EndpointAddress direccion = new EndpointAddress("net.tcp://" + server + ":" + port + "/" + typeof(T).Name.Substring(1));
+            Channel = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None), direccion).CreateChannel();
+        }
+    }
+}
