@@ -47,6 +47,9 @@ namespace KNmBasrbBD.Tests
 
             Assert.Equal(1, server.ProgramLogin(new object[] { "", "" }, out pDataOUT, out pStError));
             Assert.Contains("vacío", pStError);
+
+            host.Abort();
+            Assert.Equal(1, server.ProgramLogin(new object[] { "ana", "" }, out pDataOUT, out pStError));
         }
 
         [Fact]
