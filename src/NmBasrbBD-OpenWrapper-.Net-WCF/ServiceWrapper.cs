@@ -6,10 +6,10 @@ namespace KactusDiscovery
     {
         public T Channel { get; private set; }
 
-        public ServiceWrapper(string server, string port)
+        public ServiceWrapper(string servidor, string puerto)
         {
-            // net.tcp://{server}:{port}/{nombre del contrato sin la I inicial}
-            EndpointAddress direccion = new EndpointAddress("net.tcp://" + server + ":" + port + "/" + typeof(T).Name.Substring(1));
+            // net.tcp://{servidor}:{puerto}/{nombre del contrato sin la I inicial}
+            EndpointAddress direccion = new EndpointAddress("net.tcp://" + servidor + ":" + puerto + "/" + typeof(T).Name.Substring(1));
             Channel = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None), direccion).CreateChannel();
         }
     }
