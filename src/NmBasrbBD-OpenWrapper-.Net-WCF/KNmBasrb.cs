@@ -110,10 +110,10 @@ namespace KNmBasrbBD
             }
             try
             {
-                object ls_dataa = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText,
+                object ls_data = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText,
                     ref parametro, ref OwnerData);
                 Params = "";
-                return ls_dataa;
+                return ls_data;
             }
             catch (FaultException ex)
             {
@@ -122,18 +122,18 @@ namespace KNmBasrbBD
             catch (CommunicationException ex)
             {
                 this.InicializaServer();
-                object ls_dataa = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText,
+                object ls_data = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText,
                     ref parametro, ref OwnerData);
                 Params = "";
-                return ls_dataa;
+                return ls_data;
             }
             catch (TimeoutException ex)
             {
                 this.InicializaServer();
-                object ls_dataa = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText,
+                object ls_data = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText,
                     ref parametro, ref OwnerData);
                 Params = "";
-                return ls_dataa;
+                return ls_data;
             }
             catch (Exception ex)
             {
