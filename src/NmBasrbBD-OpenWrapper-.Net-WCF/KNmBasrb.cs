@@ -429,8 +429,7 @@ namespace KNmBasrbBD
             try
             {
                 object[] arrDatos = (object[])pDataIN;
-                int resp = com.GenerarRMT(arrDatos);
-                return resp;
+                return com.GenerarRMT(arrDatos);
             }
             catch (FaultException ex)
             {
